@@ -10,6 +10,7 @@ namespace c
     {
         public unsafe ExportOptionsForm()
         {
+            InitializeComponent();
             m_dataFormat = VGVisionImporterExporter.DataFormat.BINARY_COMPACT;
             m_PrefabTagMode = false;
             // Both name lists live in unmanaged memory owned by this form. Dispose destroys their
