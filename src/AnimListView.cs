@@ -36,6 +36,8 @@ namespace c
         {
             // The shown clip goes with the rest, so nothing is written back.
             m_currentlySelectedItem = -1;
+            foreach (ListViewItem_Anim item in Items)
+                item.Dispose();
             Items.Clear();
             ShowSelectedAnim();
         }

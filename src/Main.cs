@@ -336,6 +336,7 @@ namespace c
             foreach (ListViewItem_Anim item in SelectedItems)
             {
                 Items.Remove(item);
+                item.Dispose();
             }
             TableLayoutPanel animPanel = FindAnimPanel();
             if (animPanel != null)
@@ -385,19 +386,25 @@ namespace c
                 // Selected rows brighten: the start colour is each channel plus a third, the end
                 // colour doubles it. FromArgb throws for channels over 255, so this only holds for
                 // back colours with channels of at most 127 (the list's 86 gives 114 and 172).
-                g.FillRectangle(new System.Drawing.Drawing2D.LinearGradientBrush(e.Bounds,
+                using (System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(e.Bounds,
                     System.Drawing.Color.FromArgb(background.R + background.R / 3, background.G + background.G / 3,
                         background.B + background.B / 3),
-                    System.Drawing.Color.FromArgb(background.R << 1, background.G << 1, background.B << 1), 30), e.Bounds);
+                    System.Drawing.Color.FromArgb(background.R << 1, background.G << 1, background.B << 1), 30))
+                {
+                    g.FillRectangle(brush, e.Bounds);
+                }
             }
             else
             {
                 // Unselected rows fade from the item colour to two thirds of each channel, e.g. 86
                 // becomes 58.
-                g.FillRectangle(new System.Drawing.Drawing2D.LinearGradientBrush(e.Bounds,
+                using (System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(e.Bounds,
                     background,
                     System.Drawing.Color.FromArgb(background.R - background.R / 3, background.G - background.G / 3,
-                        background.B - background.B / 3), 30), e.Bounds);
+                        background.B - background.B / 3), 30))
+                {
+                    g.FillRectangle(brush, e.Bounds);
+                }
             }
 
             if (m_drawInsertLine != -1)
@@ -408,19 +415,28 @@ namespace c
                 if (e.Item.Index == offset && offset == 0)
                 {
                     // Top of draglist
-                    g.DrawLine(new System.Drawing.Pen(System.Drawing.Color.FromArgb(0, 255, 0)), e.Bounds.X, e.Bounds.Y, e.Bounds.Right,
-                        e.Bounds.Y);
+                    using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.FromArgb(0, 255, 0)))
+                    {
+                        g.DrawLine(pen, e.Bounds.X, e.Bounds.Y, e.Bounds.Right,
+                            e.Bounds.Y);
+                    }
                 }
                 else if (e.Item.Index + 1 == m_drawInsertLine)
                 {
                     // Bottom of draglist
-                    g.DrawLine(new System.Drawing.Pen(System.Drawing.Color.FromArgb(0, 255, 0)), e.Bounds.X, e.Bounds.Bottom - 2, e.Bounds.Right,
-                        e.Bounds.Bottom - 2);
+                    using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.FromArgb(0, 255, 0)))
+                    {
+                        g.DrawLine(pen, e.Bounds.X, e.Bounds.Bottom - 2, e.Bounds.Right,
+                            e.Bounds.Bottom - 2);
+                    }
                 }
             }
             System.Drawing.PointF point = e.Item.Position;
             System.Drawing.Color foreground = e.Item.ForeColor;
-            g.DrawString(e.Item.Text, e.Item.Font, new System.Drawing.SolidBrush(foreground), point);
+            using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(foreground))
+            {
+                g.DrawString(e.Item.Text, e.Item.Font, brush, point);
+            }
         }
 
         // Delete selected(s) with delete/backspace
