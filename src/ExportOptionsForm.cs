@@ -8,7 +8,7 @@ namespace c
 {
     public partial class ExportOptionsForm
     {
-        private static readonly char[] OPTIONS_VIEW_NAME = "optionsView".ToCharArray();
+        private const string OPTIONS_VIEW_NAME = "optionsView";
 
         void InitializeComponent()
         {
@@ -22,7 +22,7 @@ namespace c
             AddButton(this, "Import…", ImportExportConfigPreset).SetBounds(392, 7, 80, 26);
 
             FlowLayoutPanel optionsView = new FlowLayoutPanel();
-            optionsView.Name = new string(OPTIONS_VIEW_NAME);
+            optionsView.Name = OPTIONS_VIEW_NAME;
             optionsView.FlowDirection = FlowDirection.TopDown;
             optionsView.WrapContents = false;
             optionsView.AutoScroll = true;
@@ -130,7 +130,7 @@ namespace c
                     options.Add(line);
             }
             // The clip section, the view's last control, stays; the rows before it are drawn anew.
-            Panel optionsView = (Panel)Controls.Find(new string(OPTIONS_VIEW_NAME), false)[0];
+            Panel optionsView = (Panel)Controls.Find(OPTIONS_VIEW_NAME, false)[0];
             Control clips = optionsView.Controls[optionsView.Controls.Count - 1];
             while (optionsView.Controls.Count > 1)
             {

@@ -60,7 +60,7 @@ namespace c
         {
             // Searches direct children only, not nested controls. If no options panel exists,
             // nothing is enumerated.
-            Control[] panels = Controls.Find(new string(OPTIONS_VIEW_NAME), false);
+            Control[] panels = Controls.Find(OPTIONS_VIEW_NAME, false);
             if (panels.Length > 0)
                 EnumOptions(optionsString, (Panel)panels[0], "");
         }
