@@ -84,7 +84,7 @@ namespace c
             return b;
         }
 
-        unsafe public void EnumOptions(VString* optionsString, Panel p, System.String ind, bool inAnimSection)
+        unsafe public void EnumOptions(VString* optionsString, Panel p, System.String indent, bool inAnimSection)
         {
             foreach (Control c in p.Controls)
             {
@@ -96,12 +96,12 @@ namespace c
                 {
                     // The detail panel shows one of the list's clips, so in the clip section only
                     // the clips are written.
-                    EnumOptions(optionsString, ((SplitContainer)c).Panel1, ind, true);
-                    EnumOptions(optionsString, ((SplitContainer)c).Panel2, ind, true);
+                    EnumOptions(optionsString, ((SplitContainer)c).Panel1, indent, true);
+                    EnumOptions(optionsString, ((SplitContainer)c).Panel2, indent, true);
                 }
                 else if (c is Panel)
                 {
-                    EnumOptions(optionsString, (Panel)c, ind, inAnimSection);
+                    EnumOptions(optionsString, (Panel)c, indent, inAnimSection);
                 }
                 else if (!inAnimSection && c.Name != "")
                 {
@@ -109,7 +109,7 @@ namespace c
                         : c is NumericUpDown ? ((int)((NumericUpDown)c).Value).ToString()
                         : c is NoWheelComboBoxIndex ? ((ComboBox)c).SelectedIndex.ToString() : c.Text;
                     VString line = new VString();
-                    VString.Set(&line, ind + c.Name + "=" + value + "\n");
+                    VString.Set(&line, indent + c.Name + "=" + value + "\n");
                     VGVisionImporterExporter.addVStrings(optionsString, &line);
                     VString.Destroy(&line);
                 }

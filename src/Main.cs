@@ -51,9 +51,9 @@ namespace c
             m_PrefabTagMode = bActivated;
         }
 
-        unsafe public void EnumOptions(VString* optionsString, Panel p, System.String ind)
+        unsafe public void EnumOptions(VString* optionsString, Panel p, System.String indent)
         {
-            EnumOptions(optionsString, p, ind, false);
+            EnumOptions(optionsString, p, indent, false);
         }
 
         unsafe public void EnumOptions(VString* optionsString)
