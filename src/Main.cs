@@ -409,10 +409,9 @@ namespace c
 
             if (m_drawInsertLine != -1)
             {
-                int offset = m_drawInsertLine;
                 // Offset 0 on the first item draws the line at its top edge. Every other insert
                 // position is drawn as the bottom edge of the item above it.
-                if (e.Item.Index == offset && offset == 0)
+                if (e.Item.Index == m_drawInsertLine && m_drawInsertLine == 0)
                 {
                     // Top of draglist
                     using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.FromArgb(0, 255, 0)))
@@ -431,11 +430,9 @@ namespace c
                     }
                 }
             }
-            System.Drawing.PointF point = e.Item.Position;
-            System.Drawing.Color foreground = e.Item.ForeColor;
-            using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(foreground))
+            using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(e.Item.ForeColor))
             {
-                g.DrawString(e.Item.Text, e.Item.Font, brush, point);
+                g.DrawString(e.Item.Text, e.Item.Font, brush, e.Item.Position);
             }
         }
 
@@ -451,8 +448,7 @@ namespace c
         // Loads target at drag point and set offset
         unsafe private ListViewItem GetDragTargetItem(DragEventArgs e, int* offset)
         {
-            System.Drawing.Point pt = new System.Drawing.Point(e.X, e.Y);
-            System.Drawing.Point clientPoint = PointToClient(pt);
+            System.Drawing.Point clientPoint = PointToClient(new System.Drawing.Point(e.X, e.Y));
             ListViewItem lvi = GetItemAt(clientPoint.X, clientPoint.Y);
             if (lvi == null)
             {
